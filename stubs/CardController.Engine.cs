@@ -469,7 +469,7 @@ namespace Handelabra.Sentinels.Engine.Controller
             Location destination = destinations.First().Location;
             for (int i = 0; i < maxNumberOfCards; i++)
             {
-                var decision = GameController.SelectCardNow(decisionMaker, SelectionType.MoveCard, source.Cards.Where(criteria.Criteria).Reverse(), optional || i >= (minNumberOfCards ?? maxNumberOfCards));
+                var decision = GameController.SelectCardNow(decisionMaker, SelectionType.MoveCard, source.Cards.Where(criteria.Criteria), optional || i >= (minNumberOfCards ?? maxNumberOfCards));
                 storedResults?.Add(decision);
                 if (decision.SelectedCard == null)
                 {
