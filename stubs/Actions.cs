@@ -78,6 +78,7 @@ namespace Handelabra.Sentinels.Engine.Model
             }
             Target.HitPoints -= Amount;
             DidDealDamage = true;
+            gameController.Messages.Add(DamageSource.Title + " deals " + Target.Title + " " + Amount + " " + DamageType.ToString().ToLower() + " damage.");
             var entry = gameController.Game.Journal.RecordDealDamage(DamageSource, Target, Amount, DamageType, CardSource?.Card, NumberOfTimesRedirected);
             if (Target.HitPoints <= 0)
             {

@@ -345,10 +345,6 @@ namespace Handelabra.Sentinels.Engine.Controller
             var action = new DealDamageAction(GetCardSource(), source, target, amount, damageType);
             storedResults?.Add(action);
             yield return GameController.DoAction(action);
-            if (action.DidDealDamage)
-            {
-                GameController.Messages.Add(source.Title + " deals " + action.Target.Title + " " + action.Amount + " " + damageType.ToString().ToLower() + " damage.");
-            }
         }
 
         protected IEnumerator SelectTargetAndDealDamage(Card source, int amount, DamageType damageType, bool optional = false)

@@ -286,6 +286,7 @@ namespace Handelabra.Sentinels.Engine.Controller
             var whenDestroyed = _triggers.Where(t => t.WhenDestroyed && t.Owner.Card == card).ToList();
             Location from = card.Location;
             bool wasTarget = card.IsTarget;
+            Messages.Add(card.Title + (card.IsCharacter ? " is defeated." : " is destroyed."));
             if (card.IsCharacter)
             {
                 yield return BeforeLeavingPlay(card, action);
@@ -297,7 +298,6 @@ namespace Handelabra.Sentinels.Engine.Controller
                 yield return MoveCardNow(card, card.Owner.Trash, false, action);
             }
             action.WasCardDestroyed = true;
-            Messages.Add(card.Title + (card.IsCharacter ? " is defeated." : " is destroyed."));
             Game.Journal.RecordDestroyCard(action.CardSource?.Card, card, from, card.Location, wasTarget, action.DealDamageEntry, action.CardSource?.Card);
             foreach (Trigger trigger in whenDestroyed)
             {
