@@ -22,6 +22,9 @@ public class NaturalistTests
         Assert.Equal(new int?[] { 25, 10 }, new[] { g.Naturalist.HitPoints, sentinel.HitPoints });
         g.RunTo("TheNaturalist", Phase.Start);
         Assert.True(force.IsInTrash);
+        g.Play("IndomitableForce");
+        g.Damage(sentinel, 3);
+        Assert.Equal(new int?[] { 23, 10 }, new[] { g.Naturalist.HitPoints, sentinel.HitPoints });
     }
 
     [Fact]

@@ -38,6 +38,8 @@ namespace Handelabra.Sentinels.Engine.Controller.TheNaturalist
 
 		public override void AddTriggers()
 		{
+			// The redirect triggers of an earlier stay in play went when the card left play.
+			this.redirectTriggers.Clear();
 			//Reduce damage dealt to your character card by 1.
 			AddReduceDamageTrigger((Card c) => c == CharacterCard, 1);
 			//At the start of your turn, destroy this card.
