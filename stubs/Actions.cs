@@ -120,14 +120,12 @@ namespace Handelabra.Sentinels.Engine.Model
         }
 
         public Card CardToMove { get; private set; }
-        public Location Origin { get; private set; }
         public Location Destination { get; private set; }
         public bool ToBottom { get; private set; }
         public virtual bool IsDiscard { get { return false; } }
 
         internal override IEnumerator Perform(GameController gameController)
         {
-            Origin = CardToMove.Location;
             return gameController.MoveCardNow(CardToMove, Destination, ToBottom, this);
         }
     }
@@ -174,7 +172,6 @@ namespace Handelabra.Sentinels.Engine.Model
 
         public CardController CardToDestroy { get; private set; }
         internal DealDamageJournalEntry DealDamageEntry { get; private set; }
-        public bool WasCardDestroyed { get; internal set; }
 
         internal override IEnumerator Perform(GameController gameController)
         {

@@ -72,7 +72,6 @@ namespace Handelabra.Sentinels.Engine.Controller
 
         public CardController CardController { get; private set; }
         public Card Card { get { return CardController.Card; } }
-        public IEnumerable<CardSource> AssociatedCardSources { get { return _associatedCardSources; } }
 
         public void AddAssociatedCardSource(CardSource cardSource)
         {

@@ -297,7 +297,6 @@ namespace Handelabra.Sentinels.Engine.Controller
             {
                 yield return MoveCardNow(card, card.Owner.Trash, false, action);
             }
-            action.WasCardDestroyed = true;
             Game.Journal.RecordDestroyCard(action.CardSource?.Card, card, from, card.Location, wasTarget, action.DealDamageEntry, action.CardSource?.Card);
             foreach (Trigger trigger in whenDestroyed)
             {
@@ -375,16 +374,6 @@ namespace Handelabra.Sentinels.Engine.Controller
             }
             ExhaustCoroutine(DoAction(new PhaseChangeAction(current, next)));
             ExhaustCoroutine(DoPhaseActions(next));
-        }
-
-        // Runs phases until one that the condition accepts has been run, or the game is over.
-        public void RunUntil(Func<TurnPhase, bool> condition)
-        {
-            do
-            {
-                RunPhase();
-            }
-            while (!IsGameOver && !condition(Game.ActiveTurnPhase));
         }
 
         private IEnumerator DoPhaseActions(TurnPhase phase)

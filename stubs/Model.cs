@@ -26,7 +26,7 @@ namespace Handelabra.Sentinels.Engine.Model
         public TurnTaker TurnTaker { get; private set; }
         public Phase Phase { get; private set; }
         // How many plays, powers or draws this phase allows.
-        public int PhaseActionCount { get; set; }
+        public int PhaseActionCount { get; internal set; }
     }
 
     public class Game
@@ -50,7 +50,7 @@ namespace Handelabra.Sentinels.Engine.Model
         public TurnPhase ActiveTurnPhase { get; internal set; }
         public TurnTaker ActiveTurnTaker { get { return ActiveTurnPhase?.TurnTaker; } }
         // A game made here is of model version 2, whose journal entries keep their turn index.
-        public int SavedModelVersion { get; set; } = 2;
+        public int SavedModelVersion { get; } = 2;
 
         // Every card in a location of the game, next-to cards included.
         public IEnumerable<Card> Cards { get { return _turnTakers.SelectMany(tt => tt.Locations).SelectMany(l => l.AllCards); } }
@@ -90,7 +90,6 @@ namespace Handelabra.Sentinels.Engine.Model
         internal virtual IEnumerable<Location> Locations { get { return new[] { Deck, Trash, PlayArea, Revealed, OffToTheSide, OutOfGame }; } }
 
         public bool IsHero { get { return Kind == "hero"; } }
-        public bool IsVillain { get { return Kind == "villain"; } }
         public bool IsEnvironment { get { return Kind == "environment"; } }
         public IEnumerable<Card> CharacterCards { get { return GetCardsWhere(c => c.IsCharacter && c.Definition.Deck.Identifier == Identifier); } }
         public Card CharacterCard { get { return CharacterCards.FirstOrDefault(); } }

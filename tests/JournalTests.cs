@@ -75,6 +75,7 @@ public class JournalTests
         Assert.Equal(2, g.Journal.DealDamageEntriesToTargetSinceLastTurn(g.Naturalist, naturalist).Count());
         Assert.Equal(3, g.Journal.DealDamageEntries().Count(g.Journal.ThisRound<DealDamageJournalEntry>()));
         Assert.Single(g.Journal.DealDamageEntriesThisTurnSinceCardWasPlayed(rhino));
+        Assert.Single(g.Journal.DealDamageEntries().Where(g.Journal.SinceCardWasMoved<DealDamageJournalEntry>(rhino, e => e.ToLocation.IsPlayArea)));
         Assert.Empty(g.Journal.DealDamageEntriesThisTurnSinceCardWasPlayed(g.Villain));
 
         g.RunTo("StandInVillain", Phase.Start);

@@ -26,7 +26,11 @@ public class TestGame
     public TurnTaker Env => TT("TheCelestialTribunal");
     public Helper Helper => new Helper(Naturalist, GC.FindTurnTakerController(Naturalist.Owner));
     public void Run(IEnumerator coroutine) => GC.ExhaustCoroutine(coroutine);
-    public void RunTo(string turnTaker, Phase phase) => GC.RunUntil(p => p.TurnTaker.Identifier == turnTaker && p.Phase == phase);
+
+    public void RunTo(string turnTaker, Phase phase)
+    {
+        do GC.RunPhase(); while (!(Game.ActiveTurnPhase.TurnTaker.Identifier == turnTaker && Game.ActiveTurnPhase.Phase == phase));
+    }
     public void Damage(Card target, int amount) => Helper.Deal(Villain, target, amount);
 
     public Card Play(string identifier, bool putIntoPlay = false)
