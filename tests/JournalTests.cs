@@ -75,7 +75,8 @@ public class JournalTests
         Assert.Equal(2, g.Journal.DealDamageEntriesToTargetSinceLastTurn(g.Naturalist, naturalist).Count());
         Assert.Equal(3, g.Journal.DealDamageEntries().Count(g.Journal.ThisRound<DealDamageJournalEntry>()));
         Assert.Single(g.Journal.DealDamageEntriesThisTurnSinceCardWasPlayed(rhino));
-        Assert.Single(g.Journal.DealDamageEntries().Where(g.Journal.SinceCardWasMoved<DealDamageJournalEntry>(rhino, e => e.ToLocation.IsPlayArea)));
+        var sinceMoved = g.Journal.SinceCardWasMoved<DealDamageJournalEntry>(rhino, e => e.ToLocation.IsPlayArea);
+        Assert.Single(g.Journal.DealDamageEntries(), e => sinceMoved(e));
         Assert.Empty(g.Journal.DealDamageEntriesThisTurnSinceCardWasPlayed(g.Villain));
 
         g.RunTo("StandInVillain", Phase.Start);
