@@ -210,7 +210,10 @@ namespace Handelabra.Sentinels.Engine.Controller
         protected IEnumerator AddAdditionalPhaseActionPlay(Phase phase, int amount)
         {
             TurnPhase active = GameController.Game.ActiveTurnPhase;
-            return active != null && active.Phase == phase && active.TurnTaker == TurnTaker ? AddPhaseActions(active, amount) : Enumerable.Empty<object>().GetEnumerator();
+            if (active != null && active.Phase == phase && active.TurnTaker == TurnTaker)
+            {
+                yield return AddPhaseActions(active, amount);
+            }
         }
 
         private IEnumerator AddPhaseActions(TurnPhase phase, int amount)
@@ -242,7 +245,10 @@ namespace Handelabra.Sentinels.Engine.Controller
         {
             var choices = FindCardsWhere(c => criteria(c) && GameController.CanPlayCard(FindCardController(c), isPutIntoPlay) == CanPlayCardResult.CanPlay);
             Card card = GameController.SelectCardNow(decisionMaker, SelectionType.PlayCard, choices, optional).SelectedCard;
-            return card == null ? Enumerable.Empty<object>().GetEnumerator() : PlayCard(card, isPutIntoPlay);
+            if (card != null)
+            {
+                yield return PlayCard(card, isPutIntoPlay);
+            }
         }
 
         protected IEnumerator PlayCards(HeroTurnTakerController decisionMaker, Func<Card, bool> criteria, bool optional, bool isPutIntoPlay, int numberOfCards, List<bool> wasCardPlayed = null, bool requiredCards = false, int? requiredNumberOfCards = null, string cardDescription = null)
@@ -350,7 +356,10 @@ namespace Handelabra.Sentinels.Engine.Controller
         protected IEnumerator SelectTargetAndDealDamage(Card source, int amount, DamageType damageType, bool optional = false)
         {
             Card target = GameController.SelectCardNow(DecisionMaker, SelectionType.SelectTarget, FindCardsWhere(c => c.IsTarget && c.IsInPlay), optional).SelectedCard;
-            return target == null ? Enumerable.Empty<object>().GetEnumerator() : DealDamage(source, target, amount, damageType, null);
+            if (target != null)
+            {
+                yield return DealDamage(source, target, amount, damageType, null);
+            }
         }
 
         // Up to maxNumberOfTargets targets, each chosen in turn, of which the first numberOfTargets
@@ -391,7 +400,10 @@ namespace Handelabra.Sentinels.Engine.Controller
         protected IEnumerator GainHP(HeroTurnTakerController decisionMaker, Func<Card, bool> criteria, int amount)
         {
             Card target = GameController.SelectCardNow(decisionMaker, SelectionType.GainHP, FindCardsWhere(c => c.IsTarget && c.IsInPlay && criteria(c)), false).SelectedCard;
-            return target == null ? Enumerable.Empty<object>().GetEnumerator() : GainHP(target, amount);
+            if (target != null)
+            {
+                yield return GainHP(target, amount);
+            }
         }
 
         // Draws one card at a time, each asked for when optional or upTo; it stops once
@@ -414,7 +426,10 @@ namespace Handelabra.Sentinels.Engine.Controller
         {
             var heroes = FindTurnTakersWhere(tt => tt.IsHero && !tt.ToHero().IsIncapacitatedOrOutOfGame);
             TurnTaker hero = GameController.Decide(new SelectTurnTakerDecision { DecisionMaker = decisionMaker, SelectionType = SelectionType.DrawCard, Choices = heroes }).SelectedTurnTaker;
-            return hero == null ? Enumerable.Empty<object>().GetEnumerator() : DrawCards(ToHeroTurnTakerController(hero), numberOfCards, optional, false, null, true, additionalConditions);
+            if (hero != null)
+            {
+                yield return DrawCards(ToHeroTurnTakerController(hero), numberOfCards, optional, false, null, true, additionalConditions);
+            }
         }
 
         protected IEnumerator MakeYesNoDecision(HeroTurnTakerController decisionMaker, SelectionType selectionType, List<YesNoDecision> storedResults, int? amount = null)
