@@ -103,7 +103,7 @@ namespace Handelabra.Sentinels.Engine.Controller
                     for (int i = 0; i < cards.Count(); i++)
                     {
                         Card card = cards.ElementAt(i);
-                        IEnumerator coroutine2 = GameController.PlayCard(TurnTakerController, card, true, cardSource: GetCardSource());
+                        IEnumerator coroutine2 = GameController.PlayCard(TurnTakerController, card, isPutIntoPlay, cardSource: GetCardSource());
                         if (UseUnityCoroutines)
                         {
                             yield return GameController.StartCoroutine(coroutine2);

@@ -31,6 +31,10 @@ public class HelperTests
         g.Helper.PlayAll(hand, Ongoing, false, 5);
         Assert.Empty(hand.Cards);
         Assert.Contains("The Naturalist takes all of the available ongoing cards from The Naturalist's hand and plays them!", g.GC.Messages);
+
+        g.ToHand("TheNaturalist", "IndomitableForce");
+        g.Helper.PlayAll(hand, Ongoing, false, 1, true);
+        Assert.Equal("Indomitable Force is played.", g.GC.Messages.Last());
     }
 
     [Fact]

@@ -103,6 +103,11 @@ public class TribunalTests
         Assert.True(hero.Location == null && companion.Location == null);
         Assert.Null(g.GC.FindCardController(hero) ?? g.GC.FindCardController(companion));
         Assert.False(g.GC.IsGameOver);
+
+        g.Answer<SelectFromBoxDecision>(d => d.SelectedIdentifier = null);
+        g.Play("RepresentativeOfEarth");
+        g.Helper.Destroy(representative);
+        Assert.True(representative.IsInTrash && representative.NextToLocation.Cards.Count() == 0);
     }
 
     [Fact]

@@ -115,8 +115,13 @@ namespace Handelabra.Sentinels.Engine.Controller.TheCelestialTribunal
 
         private IEnumerator BackInTheBoxResponse(GameAction ga)
         {
-            // Only the top card next to this one is treated as the guest hero.
+            // Only the top card next to this one is treated as the guest hero; with none, as after a
+            // declined selection, there is nothing to move.
             Card nextTo = Card.NextToLocation.TopCard;
+            if (nextTo == null)
+            {
+                yield break;
+            }
             TurnTakerController env = base.TurnTakerController;
             IEnumerator e = MoveCard(nextTo, env.TurnTaker.OutOfGame, showMessage: false, cardSource: null);
             if (base.UseUnityCoroutines)
