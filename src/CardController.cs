@@ -23,17 +23,17 @@ namespace Handelabra.Sentinels.Engine.Controller
                 // card is played.
                 var putIntoPlayOrPlay = isPutIntoPlay ? "put into play" : "play";
                 string outputMessage = "There are no " + cardCriteria.GetDescription() + " in " + location.GetFriendlyName() + " to " + putIntoPlayOrPlay + ".";
-                IEnumerator coroutine2 = GameController.SendMessageAction(outputMessage, Priority.High, GetCardSource(), null, false);
+                IEnumerator coroutine = GameController.SendMessageAction(outputMessage, Priority.High, GetCardSource(), null, false);
                 // Each coroutine below follows the same pattern. Under Unity it is started and
                 // yielded on. Otherwise it is run to completion at once, followed by a single
                 // yield so the caller still steps the enumerator.
                 if (UseUnityCoroutines)
                 {
-                    yield return GameController.StartCoroutine(coroutine2);
+                    yield return GameController.StartCoroutine(coroutine);
                 }
                 else
                 {
-                    GameController.ExhaustCoroutine(coroutine2);
+                    GameController.ExhaustCoroutine(coroutine);
                     yield return null;
                 }
 
@@ -60,14 +60,14 @@ namespace Handelabra.Sentinels.Engine.Controller
                 // TrimExtraSpaces cleans up spacing in the joined text, for instance where a
                 // description adds its own spaces.
                 string outputMessage = (Card.Title + " takes " + numberOfCardsMessage + " from " + location.GetFriendlyName() + " and " + putIntoPlayOrPlay + "!").TrimExtraSpaces();
-                IEnumerator coroutine2 = GameController.SendMessageAction(outputMessage, Priority.High, GetCardSource(), null, false);
+                IEnumerator coroutine = GameController.SendMessageAction(outputMessage, Priority.High, GetCardSource(), null, false);
                 if (UseUnityCoroutines)
                 {
-                    yield return GameController.StartCoroutine(coroutine2);
+                    yield return GameController.StartCoroutine(coroutine);
                 }
                 else
                 {
-                    GameController.ExhaustCoroutine(coroutine2);
+                    GameController.ExhaustCoroutine(coroutine);
                     yield return null;
                 }
 
@@ -103,14 +103,14 @@ namespace Handelabra.Sentinels.Engine.Controller
                     for (int i = 0; i < cards.Count(); i++)
                     {
                         Card card = cards.ElementAt(i);
-                        IEnumerator coroutine2 = GameController.PlayCard(TurnTakerController, card, isPutIntoPlay, cardSource: GetCardSource());
+                        IEnumerator coroutine = GameController.PlayCard(TurnTakerController, card, isPutIntoPlay, cardSource: GetCardSource());
                         if (UseUnityCoroutines)
                         {
-                            yield return GameController.StartCoroutine(coroutine2);
+                            yield return GameController.StartCoroutine(coroutine);
                         }
                         else
                         {
-                            GameController.ExhaustCoroutine(coroutine2);
+                            GameController.ExhaustCoroutine(coroutine);
                             yield return null;
                         }
                     }
@@ -144,7 +144,7 @@ namespace Handelabra.Sentinels.Engine.Controller
 
                     numberOfCardsPlayed++;
 
-                    // This rebuilds the query after the play. The predicate on line 113 captured
+                    // This rebuilds the query after the play. The predicate passed above captured
                     // cardsRemaining by reference, so each pass filters against the current
                     // contents of the location.
                     cardsRemaining = location.Cards.Where(c => cardCriteria.Criteria(c));
@@ -161,19 +161,19 @@ namespace Handelabra.Sentinels.Engine.Controller
             if (card != null)
             {
                 // Display message informing what will happen
-                IEnumerator coroutine2 = SendMessage(Card.Title + " plays " + card.Title + " from " + location.GetFriendlyName() + "...", Priority.High, null, true);
+                IEnumerator messageCoroutine = SendMessage(Card.Title + " plays " + card.Title + " from " + location.GetFriendlyName() + "...", Priority.High, null, true);
                 // Both coroutines are created before either runs, and the message runs first so
                 // the announcement comes before the play.
-                IEnumerator coroutine3 = PlayCard(card, isPutIntoPlay, wasCardPlayed, optional);
+                IEnumerator playCoroutine = PlayCard(card, isPutIntoPlay, wasCardPlayed, optional);
                 if (UseUnityCoroutines)
                 {
-                    yield return GameController.StartCoroutine(coroutine2);
-                    yield return GameController.StartCoroutine(coroutine3);
+                    yield return GameController.StartCoroutine(messageCoroutine);
+                    yield return GameController.StartCoroutine(playCoroutine);
                 }
                 else
                 {
-                    GameController.ExhaustCoroutine(coroutine2);
-                    GameController.ExhaustCoroutine(coroutine3);
+                    GameController.ExhaustCoroutine(messageCoroutine);
+                    GameController.ExhaustCoroutine(playCoroutine);
                     yield return null;
                 }
 
