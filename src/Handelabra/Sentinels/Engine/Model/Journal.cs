@@ -451,8 +451,8 @@ namespace Handelabra.Sentinels.Engine.Model
         {
             // The list is copied first because removing items from _entries while enumerating it
             // directly would throw.
-            List<JournalEntry> _entriesToRemove = _entries.Where(e => e.CardSource == card).ToList();
-            foreach (JournalEntry entryToRemove in _entriesToRemove)
+            List<JournalEntry> entriesToRemove = _entries.Where(e => e.CardSource == card).ToList();
+            foreach (JournalEntry entryToRemove in entriesToRemove)
             {
                 if (entryToRemove is CardPropertiesJournalEntry && (entryToRemove as CardPropertiesJournalEntry).Key == key)
                 {
@@ -856,10 +856,10 @@ namespace Handelabra.Sentinels.Engine.Model
             {
                 // This default needs at least one turn taker. It is read before the entry is
                 // null-checked, and it is replaced when the entry has a TurnPhase.
-                TurnTaker entryTurnTaker2 = Game.TurnTakers.ElementAt(0);
+                TurnTaker entryTurnTaker = Game.TurnTakers.ElementAt(0);
                 if (e.TurnPhase != null)
                 {
-                    entryTurnTaker2 = e.TurnPhase.TurnTaker;
+                    entryTurnTaker = e.TurnPhase.TurnTaker;
                 }
 
                 // Before any turn is active, no entry counts as this turn.
@@ -876,7 +876,7 @@ namespace Handelabra.Sentinels.Engine.Model
                     {
                         // The fallback reads ActiveTurnPhase, so it expects an active phase
                         // whenever ActiveTurnTaker is set.
-                        return e.Round == Game.Round && entryTurnTaker2.Equals(Game.ActiveTurnPhase.TurnTaker);
+                        return e.Round == Game.Round && entryTurnTaker.Equals(Game.ActiveTurnPhase.TurnTaker);
                     }
                 }
 
