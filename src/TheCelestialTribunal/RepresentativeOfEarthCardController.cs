@@ -31,25 +31,25 @@ namespace Handelabra.Sentinels.Engine.Controller.TheCelestialTribunal
             };
 
             List<SelectFromBoxDecision> storedResults = new List<SelectFromBoxDecision>();
-            IEnumerator candidProcess = base.SelectFromBox(this.DecisionMaker, predicate, SelectionType.HeroCharacterCard, storedResults, false);
+            IEnumerator selectHero = base.SelectFromBox(this.DecisionMaker, predicate, SelectionType.HeroCharacterCard, storedResults, false);
             if (base.UseUnityCoroutines)
             {
-                yield return this.GameController.StartCoroutine(candidProcess);
+                yield return this.GameController.StartCoroutine(selectHero);
             }
             else
             {
-                this.GameController.ExhaustCoroutine(candidProcess);
+                this.GameController.ExhaustCoroutine(selectHero);
                 yield return null;
             }
 
-            CardController villainController = null;
+            CardController heroController = null;
             SelectFromBoxDecision selection = storedResults.FirstOrDefault();
-            // A declined or incomplete selection leaves villainController null, and nothing is put
+            // A declined or incomplete selection leaves heroController null, and nothing is put
             // into play.
             if (selection != null && selection.SelectedIdentifier != null && selection.SelectedTurnTakerIdentifier != null)
             {
                 //Put hero character card into play
-                TurnTakerController playerController = base.TurnTakerController;
+                TurnTakerController environmentController = base.TurnTakerController;
 
                 //Make a Card
                 DeckDefinition deckDefinition = new DeckDefinition(selection.SelectedTurnTakerIdentifier);
@@ -64,10 +64,10 @@ namespace Handelabra.Sentinels.Engine.Controller.TheCelestialTribunal
                 {
                     // The new card belongs to the environment turn taker and is parked off to the
                     // side until PlayCard moves it next to this card.
-                    Card heroCard = new Card(match, playerController.TurnTaker, 0, false);
-                    playerController.TurnTaker.OffToTheSide.AddCard(heroCard, false, 0);
-                    villainController = CardControllerFactory.CreateInstance(heroCard, playerController, selection.SelectedTurnTakerIdentifier);
-                    playerController.AddCardController(villainController);
+                    Card heroCard = new Card(match, environmentController.TurnTaker, 0, false);
+                    environmentController.TurnTaker.OffToTheSide.AddCard(heroCard, false, 0);
+                    heroController = CardControllerFactory.CreateInstance(heroCard, environmentController, selection.SelectedTurnTakerIdentifier);
+                    environmentController.AddCardController(heroController);
                     List<string> list = new List<string>();
                     list.Add(selection.SelectedTurnTakerIdentifier);
                     list.Add(selection.SelectedIdentifier);
@@ -80,10 +80,10 @@ namespace Handelabra.Sentinels.Engine.Controller.TheCelestialTribunal
                     if (heroCard.PromoIdentifierOrIdentifier.Contains("ExtremistSkyScraper") && !heroCard.Identifier.Contains("Normal"))
                     {
                         //For SkyScraper need to also cause the damage modifier!!
-                        Card persistent = new Card(deckDefinition.PromoCardDefinitions.Where((CardDefinition cd) => cd.PromoIdentifier == "ExtremistSkyScraperNormalCharacter").FirstOrDefault(), playerController.TurnTaker, 0, false);
-                        playerController.TurnTaker.OffToTheSide.AddCard(persistent, false, 0);
-                        CardController skyScraper = CardControllerFactory.CreateInstance(persistent, playerController, "SkyScraper");
-                        playerController.AddCardController(skyScraper);
+                        Card persistent = new Card(deckDefinition.PromoCardDefinitions.Where((CardDefinition cd) => cd.PromoIdentifier == "ExtremistSkyScraperNormalCharacter").FirstOrDefault(), environmentController.TurnTaker, 0, false);
+                        environmentController.TurnTaker.OffToTheSide.AddCard(persistent, false, 0);
+                        CardController skyScraper = CardControllerFactory.CreateInstance(persistent, environmentController, "SkyScraper");
+                        environmentController.AddCardController(skyScraper);
                         List<string> persistentJournals = new List<string>();
                         persistentJournals.Add("SkyScraper");
                         persistentJournals.Add("ExtremistSkyScraperNormalCharacter");
@@ -93,13 +93,13 @@ namespace Handelabra.Sentinels.Engine.Controller.TheCelestialTribunal
                 }
             }
 
-            if (villainController != null)
+            if (heroController != null)
             {
                 // The guest hero always starts at 10 maximum HP, whatever its printed value.
-                villainController.Card.SetMaximumHP(10, true);
+                heroController.Card.SetMaximumHP(10, true);
                 // The hero is played into this card's next-to location; the leaves-play trigger
                 // below watches the top card there.
-                IEnumerator coroutine = base.PlayCard(villainController.Card, true, null, false, Card.NextToLocation);
+                IEnumerator coroutine = base.PlayCard(heroController.Card, true, null, false, Card.NextToLocation);
                 if (base.UseUnityCoroutines)
                 {
                     yield return this.GameController.StartCoroutine(coroutine);
@@ -176,7 +176,7 @@ namespace Handelabra.Sentinels.Engine.Controller.TheCelestialTribunal
             //Hook onto what to do when the card next to this gets removed, either by defeat or normal means.
             //(Back in the box causes the card to go to OOG, onto which the below messages can't be called so situation where you veer down this path is DESIRABLE)
             AddTrigger<TargetLeavesPlayAction>((TargetLeavesPlayAction tlp) => tlp.TargetLeavingPlay == Card.NextToLocation.TopCard,
-                (TargetLeavesPlayAction fc) => GameOver(EndingResult.EnvironmentDefeat, "The Earth is sentenced to destruction."),
+                (TargetLeavesPlayAction tlp) => GameOver(EndingResult.EnvironmentDefeat, "The Earth is sentenced to destruction."),
                 TriggerType.GameOver,
                 TriggerTiming.After);
 

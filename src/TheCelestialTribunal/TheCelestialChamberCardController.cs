@@ -50,14 +50,14 @@ namespace Handelabra.Sentinels.Engine.Controller.TheCelestialTribunal
 		    if (base.FindCardsWhere(c => c.IsEnvironment && c.IsInPlay && c.IsTrial).Count() == 0)
 			{
 				//Play the top card of the environment deck
-				IEnumerator drawCoroutine = base.PlayTopCardOfDeck(this.FindEnvironment(), false, 1, false, null, null, null, false, null, false, false, false);
+				IEnumerator playCoroutine = base.PlayTopCardOfDeck(this.FindEnvironment(), false, 1, false, null, null, null, false, null, false, false, false);
 				if (base.UseUnityCoroutines)
                 {
-                    yield return this.GameController.StartCoroutine(drawCoroutine);
+                    yield return this.GameController.StartCoroutine(playCoroutine);
                 }
                 else
                 {
-                    this.GameController.ExhaustCoroutine(drawCoroutine);
+                    this.GameController.ExhaustCoroutine(playCoroutine);
                     yield return null;
                 }
 			}
