@@ -70,7 +70,7 @@ namespace Handelabra.Sentinels.Engine.Controller.TheNaturalist
 					// Two toxic damage to each chosen target, with zero as the minimum number, so
 					// no target has to be picked; it halts if Crocodile ends midway.
 					coroutine = SelectTargetsAndDealDamage(CharacterCard, 1, DamageType.Toxic, 2,
-						optional: false, numberOfTargets: new int?(0), additionalCriteria: null, ignoreBattleZone: false,
+						optional: false, numberOfTargets: 0, additionalCriteria: null, ignoreBattleZone: false,
 						dynamicTargets: null, storedResultsDecisions: null, storedResultsAction: null,
 						selectTargetsDecisions: null, selectTargetsDecisionsAction: null, requiredDecisions: false,
 						specialStringMaker: null, additionalConditions: extraCondition);
